@@ -1,0 +1,177 @@
+using System;
+using System.Linq;
+using System.Drawing;
+using System.Windows.Forms;
+using OpenGLCanvasBase;
+using System.Runtime.ExceptionServices;
+
+namespace OpenGLCanvas2DLib
+{
+    /// <summary>
+    /// Overlay placed in image space at TopLeft with size OverlaySize, with an optional perspective
+    /// warp applied on top of that offset.
+    /// </summary>
+    public abstract class GLSceneOverlayBase : GLOverlayBase
+    {
+        PointF m_topLeft;
+        SizeF m_overlaySize;
+        ManagedMatrix m_perspectiveMatrix;
+
+        public PointF TopLeft
+        {
+            get 
+            {
+                return m_topLeft;
+            }
+
+            set
+            {
+                if (m_topLeft != value)
+                {
+                    m_topLeft = value;
+                    // Bounding rectangle must be updated
+                    if (OverlayRegistered)
+                    {
+                        UserInteractive.NotifyOverlayMetricsChanged();
+                    }
+                }
+            }
+        }
+
+        public SizeF OverlaySize
+        {
+            get
+            {
+                return m_overlaySize;
+            }
+            
+            protected set
+            {
+                if (m_overlaySize != value)
+                {
+                    m_overlaySize = value;
+                    // Bounding rectangle must be updated
+                    if (OverlayRegistered)
+                    {
+                        UserInteractive.NotifyOverlayMetricsChanged();
+                    }
+                }
+            }
+        }
+
+        public void SetPerspectiveWarp(float sxx, float sxy, float syx, float syy, float tx, float ty, float px, float py)
+        {
+            m_perspectiveMatrix.LoadPerspectiveWarp(sxx, sxy, syx, syy, tx, ty, px, py);
+            AutoRefreshWindow();
+        }
+
+        public void ResetPerspectiveWarp()
+        {
+            // Unit scale with zero translation and zero perspective terms restores the identity
+            // mapping.
+            m_perspectiveMatrix.LoadPerspectiveWarp(1.0f, 0.0f, 0.0f, 1.0f, 0f, 0f, 0f, 0f);
+            AutoRefreshWindow();
+        }
+
+        protected GLSceneOverlayBase(IUserInteractive userInteraction, bool autoRefresh) : base(userInteraction, autoRefresh)
+        {
+            m_topLeft = new PointF(0f, 0f);
+            // A negative size marks the size as not yet set; until a subclass sets it, this
+            // overlay can only shrink the bounds extent it contributes.
+            m_overlaySize = new Size(-1, -1);
+            // A new 4x4 matrix is treated as identity, so mouse mapping is unwarped until a warp
+            // is set.
+            m_perspectiveMatrix = new ManagedMatrix(4);
+        }
+
+        /// <summary>
+        /// Order matters: remove the overlay offset first, then undo the warp, the reverse of
+        /// TransformOutgoingMouseCoords. Example: image point (110, 60) with TopLeft (100, 50) and
+        /// no warp gives (10, 10).
+        /// </summary>
+        protected override CanvasMouseEventArgs TransformIncomingMouseCoords(CanvasMouseEventArgs e)
+        {
+            CanvasMouseEventArgs tme;
+            // Map (window) image coordinates to this overlay coordinates
+            float x, y;
+            x = e.ImgX;
+            y = e.ImgY;
+            // Translate to this overlay's coordinates
+            x -= m_topLeft.X;
+            y -= m_topLeft.Y;
+            // Inverse perspective transform
+            PointF o = new PointF(x, y);
+            PointF p = m_perspectiveMatrix.InverseTransform(o);
+            x = p.X;
+            y = p.Y;
+            tme = new CanvasMouseEventArgs(e.Button, x, y);
+            return tme;
+        }
+
+        /// <summary>
+        /// Applies the warp in overlay space before adding TopLeft, so the warp is relative to the
+        /// overlay's own origin.
+        /// </summary>
+        protected override CanvasMouseEventArgs TransformOutgoingMouseCoords(CanvasMouseEventArgs e)
+        {
+            CanvasMouseEventArgs tme;
+            // Map from this overlay coordinates to (window) image coordinates
+            float x, y;
+            x = e.X;
+            y = e.Y;
+            // Perspective transform
+            PointF o = new PointF(x, y);
+            PointF p = m_perspectiveMatrix.Transform(o);
+            x = p.X;
+            y = p.Y;
+            // Translate back to image coordinates
+            x += m_topLeft.X;
+            y += m_topLeft.Y;
+            tme = new CanvasMouseEventArgs(e.Button, x, y);
+            return tme;
+        }
+
+        protected override void SetCursor(Cursor cursor)
+        {
+            UserInteractive.SetCursor(cursor, true);
+        }
+
+        private void SetPerspectiveMatrix(float sxx, float sxy, float syx, float syy, float tx, float ty, float px, float py)
+        {
+            m_perspectiveMatrix.LoadPerspectiveWarp(sxx, sxy, syx, syy, tx, ty, px, py);
+            AutoRefreshWindow();
+        }
+
+        #region IDisposable Members
+        [HandleProcessCorruptedStateExceptions]
+        protected override void Dispose(bool disposing)
+        {
+            if (!disposing)
+            {
+                // Invoked by the GC
+                try
+                {
+                    // Destroy also runs again from the base Dispose.
+                    Destroy();
+                }
+                finally
+                {
+                    base.Dispose(false);
+                }
+            }
+            else if (disposing)
+            {
+                // Invoked by user: It's okay to destroy or dispose the managed resources here
+                try
+                {
+                    Destroy();
+                }
+                finally
+                {
+                    base.Dispose(true);
+                }
+            }
+        }
+        #endregion
+    }
+}
