@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.Numerics;
 using System.Windows.Forms;
 using OpenGLCanvasBase;
 using System.Runtime.InteropServices;
@@ -82,6 +83,7 @@ namespace OpenGLCanvas2DLib
             set
             {
                 m_renderingSettings = value;
+                UpdateRotationMatrix();
             }
         }
 
@@ -336,6 +338,31 @@ namespace OpenGLCanvas2DLib
             return new GLRenderingService2D(HDeviceContext, m_glrc);
         }
 
+        /// <summary>
+        /// Image space: the origin at the window centre with Y down, scaled by the zoom and the
+        /// flips, then the planar chain of WarpCoords; each overlay places itself at its TopLeft.
+        /// </summary>
+        protected override void RenderSceneOverlays()
+        {
+            OpenGLNative.glMatrixMode(OpenGLNative.GL_PROJECTION);
+            OpenGLNative.glLoadIdentity();
+            OpenGLNative.glOrtho(-Width * 0.5, Width * 0.5, Height * 0.5, -Height * 0.5, -1, 1);
+            OpenGLNative.glMatrixMode(OpenGLNative.GL_MODELVIEW);
+            OpenGLNative.glLoadIdentity();
+            OpenGLNative.glScalef(m_renderingSettings.ZoomFactor * (m_renderingSettings.FlipHorizontally ? -1.0f : 1.0f),
+                m_renderingSettings.ZoomFactor * (m_renderingSettings.FlipVertically ? -1.0f : 1.0f), 1.0f);
+            Matrix4x4 chain = m_planarRotationMatrix.Matrix;
+            OpenGLNative.glMultMatrixf(ref chain);
+            OpenGLNative.glDisable(OpenGLNative.GL_DEPTH_TEST);
+
+            foreach (GLSceneOverlayBase overlay in m_sceneOverlays)
+            {
+                overlay.Render();
+            }
+
+            OpenGLNative.glEnable(OpenGLNative.GL_DEPTH_TEST);
+        }
+
         protected override void RenderScreenOverlays()
         {
             // NOTE:  Set the orthogonal projection matrix
@@ -394,6 +421,12 @@ namespace OpenGLCanvas2DLib
 
             [DllImport("opengl32.dll")]
             public static extern void glOrtho(double left, double right, double bottom, double top, double zNear, double zFar);
+
+            [DllImport("opengl32.dll")]
+            public static extern void glScalef(float x, float y, float z);
+
+            [DllImport("opengl32.dll")]
+            public static extern void glMultMatrixf(ref Matrix4x4 m);
 
             [DllImport("opengl32.dll")]
             public static extern void glDisable(uint cap);

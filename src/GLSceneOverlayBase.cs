@@ -1,9 +1,11 @@
 using System;
 using System.Linq;
 using System.Drawing;
+using System.Numerics;
 using System.Windows.Forms;
 using OpenGLCanvasBase;
 using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
 
 namespace OpenGLCanvas2DLib
 {
@@ -131,6 +133,20 @@ namespace OpenGLCanvas2DLib
             return tme;
         }
 
+        /// <summary>
+        /// Draws in this overlay's own coordinates: the warp first, then the offset to TopLeft,
+        /// the same mapping as TransformOutgoingMouseCoords.
+        /// </summary>
+        internal override void Render()
+        {
+            OpenGLNative.glPushMatrix();
+            OpenGLNative.glTranslatef(m_topLeft.X, m_topLeft.Y, 0.0f);
+            Matrix4x4 warp = m_perspectiveMatrix.Matrix;
+            OpenGLNative.glMultMatrixf(ref warp);
+            base.Render();
+            OpenGLNative.glPopMatrix();
+        }
+
         protected override void SetCursor(Cursor cursor)
         {
             UserInteractive.SetCursor(cursor, true);
@@ -173,5 +189,20 @@ namespace OpenGLCanvas2DLib
             }
         }
         #endregion
+
+        private static class OpenGLNative
+        {
+            [DllImport("opengl32.dll")]
+            public static extern void glPushMatrix();
+
+            [DllImport("opengl32.dll")]
+            public static extern void glPopMatrix();
+
+            [DllImport("opengl32.dll")]
+            public static extern void glTranslatef(float x, float y, float z);
+
+            [DllImport("opengl32.dll")]
+            public static extern void glMultMatrixf(ref Matrix4x4 m);
+        }
     }
 }
