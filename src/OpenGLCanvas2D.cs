@@ -219,53 +219,45 @@ namespace OpenGLCanvas2DLib
         }
 
         /// <summary>
-        /// The inverse of drawing: window pixels relative to the centre, divided by the zoom and
-        /// the flips, then the planar chain undone.
+        /// Raises a canvas mouse event with the image point of e, the inverse of drawing: window
+        /// pixels relative to the centre, divided by the zoom and the flips, then the planar chain
+        /// undone.
         /// </summary>
-        private CanvasMouseEventArgs ToCanvasArgs(MouseEventArgs e)
+        private void RaiseCanvasMouseEvent(EventHandler<CanvasMouseEventArgs> handler, MouseEventArgs e)
         {
-            GLRenderingSettings settings = m_window.RenderingSettings;
-            float fx = settings.FlipHorizontally ? -1.0f : 1.0f;
-            float fy = settings.FlipVertically ? -1.0f : 1.0f;
-            PointF view = new PointF((e.X - ClientSize.Width * 0.5f) / (settings.ZoomFactor * fx),
-                (e.Y - ClientSize.Height * 0.5f) / (settings.ZoomFactor * fy));
-            return new CanvasMouseEventArgs(e, m_window.UnwarpCoords(view));
+            if (handler != null)
+            {
+                GLRenderingSettings settings = m_window.RenderingSettings;
+                float fx = settings.FlipHorizontally ? -1.0f : 1.0f;
+                float fy = settings.FlipVertically ? -1.0f : 1.0f;
+                PointF view = new PointF((e.X - ClientSize.Width * 0.5f) / (settings.ZoomFactor * fx),
+                    (e.Y - ClientSize.Height * 0.5f) / (settings.ZoomFactor * fy));
+                handler(this, new CanvasMouseEventArgs(e, m_window.UnwarpCoords(view)));
+            }
         }
 
         protected override void OnMouseDown(MouseEventArgs e)
         {
             base.OnMouseDown(e);
-            if (CanvasMouseDown != null)
-            {
-                CanvasMouseDown(this, ToCanvasArgs(e));
-            }
+            RaiseCanvasMouseEvent(CanvasMouseDown, e);
         }
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
             base.OnMouseUp(e);
-            if (CanvasMouseUp != null)
-            {
-                CanvasMouseUp(this, ToCanvasArgs(e));
-            }
+            RaiseCanvasMouseEvent(CanvasMouseUp, e);
         }
 
         protected override void OnMouseMove(MouseEventArgs e)
         {
             base.OnMouseMove(e);
-            if (CanvasMouseMove != null)
-            {
-                CanvasMouseMove(this, ToCanvasArgs(e));
-            }
+            RaiseCanvasMouseEvent(CanvasMouseMove, e);
         }
 
         protected override void OnMouseClick(MouseEventArgs e)
         {
             base.OnMouseClick(e);
-            if (CanvasMouseClick != null)
-            {
-                CanvasMouseClick(this, ToCanvasArgs(e));
-            }
+            RaiseCanvasMouseEvent(CanvasMouseClick, e);
         }
 
         protected override void OnKeyDown(KeyEventArgs e)

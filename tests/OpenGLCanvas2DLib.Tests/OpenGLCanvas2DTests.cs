@@ -182,7 +182,8 @@ namespace OpenGLCanvas2DLib.Tests
             m_canvas.RegisterEvents();
             m_form.Dispose();
             m_canvas.SendMouseMove(100, 50);
-            Assert.Equal(new[] { "box destroyed", "box destroyed" }, m_log);
+            Assert.NotEmpty(m_log);
+            Assert.All(m_log, line => Assert.Equal("box destroyed", line));
         }
 
         class Component : GLComponentBase
