@@ -87,6 +87,19 @@ namespace OpenGLCanvas2DLib
             }
         }
 
+        /// <summary>
+        /// The zoom with the flips' signs: view coordinates times this are window pixels from the
+        /// window centre.
+        /// </summary>
+        internal PointF ViewScale
+        {
+            get
+            {
+                return new PointF(m_renderingSettings.ZoomFactor * (m_renderingSettings.FlipHorizontally ? -1.0f : 1.0f),
+                    m_renderingSettings.ZoomFactor * (m_renderingSettings.FlipVertically ? -1.0f : 1.0f));
+            }
+        }
+
         internal PointF TemplateOrientation
         {
             get
@@ -349,8 +362,8 @@ namespace OpenGLCanvas2DLib
             OpenGLNative.glOrtho(-Width * 0.5, Width * 0.5, Height * 0.5, -Height * 0.5, -1, 1);
             OpenGLNative.glMatrixMode(OpenGLNative.GL_MODELVIEW);
             OpenGLNative.glLoadIdentity();
-            OpenGLNative.glScalef(m_renderingSettings.ZoomFactor * (m_renderingSettings.FlipHorizontally ? -1.0f : 1.0f),
-                m_renderingSettings.ZoomFactor * (m_renderingSettings.FlipVertically ? -1.0f : 1.0f), 1.0f);
+            PointF scale = ViewScale;
+            OpenGLNative.glScalef(scale.X, scale.Y, 1.0f);
             Matrix4x4 chain = m_planarRotationMatrix.Matrix;
             OpenGLNative.glMultMatrixf(ref chain);
             OpenGLNative.glDisable(OpenGLNative.GL_DEPTH_TEST);

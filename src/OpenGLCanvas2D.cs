@@ -227,11 +227,9 @@ namespace OpenGLCanvas2DLib
         {
             if (handler != null)
             {
-                GLRenderingSettings settings = m_window.RenderingSettings;
-                float fx = settings.FlipHorizontally ? -1.0f : 1.0f;
-                float fy = settings.FlipVertically ? -1.0f : 1.0f;
-                PointF view = new PointF((e.X - ClientSize.Width * 0.5f) / (settings.ZoomFactor * fx),
-                    (e.Y - ClientSize.Height * 0.5f) / (settings.ZoomFactor * fy));
+                PointF scale = m_window.ViewScale;
+                PointF view = new PointF((e.X - ClientSize.Width * 0.5f) / scale.X,
+                    (e.Y - ClientSize.Height * 0.5f) / scale.Y);
                 handler(this, new CanvasMouseEventArgs(e, m_window.UnwarpCoords(view)));
             }
         }
