@@ -17,7 +17,6 @@ namespace OpenGLCanvasBase
         Control m_parent;
         IntPtr m_display;
         Color m_backgroundColor;
-        bool m_disposed;
 
         protected GLNativeWindowBase(Control parent)
         {
@@ -106,11 +105,6 @@ namespace OpenGLCanvasBase
         #region IDisposable Members
         protected virtual void Dispose(bool disposing)
         {
-            if (m_disposed)
-            {
-                return;
-            }
-            m_disposed = true;
             if (disposing)
             {
                 m_parent.Paint -= OnParentPaint;
