@@ -19,6 +19,7 @@ namespace OpenGLCanvas2DLib
         bool m_movementEnabled;
         bool m_selectionEnabled;
         bool m_expectingMouseUp;
+        bool m_destroyed;
         /// <summary>
         /// Delegates are cached once so that the same instances can be removed later; a fresh
         /// method-group conversion at unsubscribe time would still match, but this keeps add and
@@ -298,6 +299,18 @@ namespace OpenGLCanvas2DLib
             }
         }
 
+        /// <summary>
+        /// Each Dispose override along the class chain asks for Destroy; only the first call runs it.
+        /// </summary>
+        internal void DestroyOnce()
+        {
+            if (!m_destroyed)
+            {
+                m_destroyed = true;
+                Destroy();
+            }
+        }
+
         #region IDisposable Members
         [HandleProcessCorruptedStateExceptions]
         protected virtual void Dispose(bool disposing)
@@ -307,13 +320,13 @@ namespace OpenGLCanvas2DLib
             if (!disposing)
             {
                 // Invoked by the GC
-                Destroy();
+                DestroyOnce();
                 UnregisterEventHandlers();
             }
             else if (disposing)
             {
                 // Invoked by user: It's okay to destroy or dispose the managed resources here
-                Destroy();
+                DestroyOnce();
                 UnregisterEventHandlers();
             }
         }

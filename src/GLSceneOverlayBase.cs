@@ -167,8 +167,7 @@ namespace OpenGLCanvas2DLib
                 // Invoked by the GC
                 try
                 {
-                    // Destroy also runs again from the base Dispose.
-                    Destroy();
+                    DestroyOnce();
                 }
                 finally
                 {
@@ -180,7 +179,7 @@ namespace OpenGLCanvas2DLib
                 // Invoked by user: It's okay to destroy or dispose the managed resources here
                 try
                 {
-                    Destroy();
+                    DestroyOnce();
                 }
                 finally
                 {

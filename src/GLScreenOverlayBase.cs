@@ -40,14 +40,12 @@ namespace OpenGLCanvas2DLib
         [HandleProcessCorruptedStateExceptions]
         protected override void Dispose(bool disposing)
         {
-            // Destroy is called here and then again by the base Dispose, so Destroy
-            // implementations must tolerate a second call.
             if (!disposing)
             {
                 // Invoked by the GC
                 try
                 {
-                    Destroy();
+                    DestroyOnce();
                 }
                 finally
                 {
@@ -59,7 +57,7 @@ namespace OpenGLCanvas2DLib
                 // Invoked by user: It's okay to destroy or dispose the managed resources here
                 try
                 {
-                    Destroy();
+                    DestroyOnce();
                 }
                 finally
                 {

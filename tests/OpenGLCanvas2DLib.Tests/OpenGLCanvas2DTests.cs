@@ -179,11 +179,11 @@ namespace OpenGLCanvas2DLib.Tests
         public void DisposingTheCanvasDisposesItsOverlays()
         {
             m_canvas.RegisterOverlay(new Box(m_canvas, "box", m_log, SizeF.Empty, Color.Red));
+            m_canvas.RegisterOverlay(new Marker(m_canvas, "marker", m_log));
             m_canvas.RegisterEvents();
             m_form.Dispose();
             m_canvas.SendMouseMove(100, 50);
-            Assert.NotEmpty(m_log);
-            Assert.All(m_log, line => Assert.Equal("box destroyed", line));
+            Assert.Equal(new[] { "box destroyed", "marker destroyed" }, m_log);
         }
 
         class Component : GLComponentBase

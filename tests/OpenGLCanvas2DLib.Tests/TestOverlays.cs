@@ -132,6 +132,7 @@ namespace OpenGLCanvas2DLib.Tests
 
         protected override void Destroy()
         {
+            m_log.Add(m_name + " destroyed");
         }
     }
 
