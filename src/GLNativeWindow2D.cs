@@ -308,7 +308,7 @@ namespace OpenGLCanvas2DLib
 
         #region IDisposable Members
         [HandleProcessCorruptedStateExceptions]
-        protected override void Dispose([MarshalAs(UnmanagedType.U1)]bool disposing)
+        protected override void Dispose(bool disposing)
         {
             // On the finalizer path the overlay lists are not touched because they may already be
             // finalized.
@@ -317,7 +317,7 @@ namespace OpenGLCanvas2DLib
                 // Invoked by the GC. Do NOT destroy / dispose managed resources!
                 base.Dispose(false);
             }
-            else if (disposing)
+            else
             {
                 // Invoked by user: It's okay to destroy or dispose the managed resources here
                 try

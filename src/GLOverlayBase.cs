@@ -323,7 +323,7 @@ namespace OpenGLCanvas2DLib
                 DestroyOnce();
                 UnregisterEventHandlers();
             }
-            else if (disposing)
+            else
             {
                 // Invoked by user: It's okay to destroy or dispose the managed resources here
                 DestroyOnce();

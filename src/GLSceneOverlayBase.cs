@@ -174,7 +174,7 @@ namespace OpenGLCanvas2DLib
                     base.Dispose(false);
                 }
             }
-            else if (disposing)
+            else
             {
                 // Invoked by user: It's okay to destroy or dispose the managed resources here
                 try
