@@ -35,8 +35,8 @@ namespace OpenGLCanvas2DLib
         public CanvasMouseEventArgs(MouseEventArgs mea, PointF imgCoords)
         {
             m_button = mea.Button;
-            m_preferredXCoord = (float)mea.X;
-            m_preferredYCoord = (float)mea.Y;
+            m_preferredXCoord = mea.X;
+            m_preferredYCoord = mea.Y;
             m_winCoords = mea.Location;
             m_imgCoords = imgCoords;
         }

@@ -291,9 +291,9 @@ namespace OpenGLCanvas2DLib
             double h, w;
             // The translation moves the bounds centre to the origin so rotation happens about it.
             // Example: bounds (0, 0, 110, 70) give a translation of (-55, -35).
-            h = - ((double)m_br.Height) * 0.5;
-            w = - ((double)m_br.Width) * 0.5;
-            m_planarTranslationMatrix.LoadTranslation((float)(w - (double)m_br.X), (float)(h - (double)m_br.Y));
+            h = - m_br.Height * 0.5;
+            w = - m_br.Width * 0.5;
+            m_planarTranslationMatrix.LoadTranslation((float)(w - m_br.X), (float)(h - m_br.Y));
         }
 
         internal PointF WarpCoords(PointF coords)

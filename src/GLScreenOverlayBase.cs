@@ -26,8 +26,8 @@ namespace OpenGLCanvas2DLib
         {
             PointF clampedPt;
             Size canvasSize = UserInteractive.CanvasSize;
-            clampedPt = new PointF(Math.Min(Math.Max(pt.X, offset), (float)canvasSize.Width - offset),
-                Math.Min(Math.Max(pt.Y, offset), (float)canvasSize.Height - offset));
+            clampedPt = new PointF(Math.Min(Math.Max(pt.X, offset), canvasSize.Width - offset),
+                Math.Min(Math.Max(pt.Y, offset), canvasSize.Height - offset));
             return clampedPt;
         }
 
