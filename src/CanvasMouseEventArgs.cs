@@ -69,8 +69,7 @@ namespace OpenGLCanvas2DLib
         {
             get
             {
-                PointF position = new PointF(m_preferredXCoord, m_preferredYCoord);
-                return position;
+                return new PointF(m_preferredXCoord, m_preferredYCoord);
             }
         }
 

@@ -42,13 +42,11 @@ namespace OpenGLCanvas2DLib
                 m_sceneOverlays = new List<GLSceneOverlayBase>();
                 m_screenOverlays = new List<GLScreenOverlayBase>();
                 // Initialize identity matrices
-                ManagedMatrix perspectiveWarpMatrix = new ManagedMatrix(4);
-                m_perspectiveWarpMatrix = perspectiveWarpMatrix;
+                m_perspectiveWarpMatrix = new ManagedMatrix(4);
                 // The three matrices are chained: rotation builds on translation, which builds on
                 // the perspective warp, so WarpCoords applies the whole chain.
-                ManagedMatrix planarTranslationMatrix = new ManagedMatrix(4, perspectiveWarpMatrix);
-                m_planarTranslationMatrix = planarTranslationMatrix;
-                m_planarRotationMatrix = new ManagedMatrix(4, planarTranslationMatrix);
+                m_planarTranslationMatrix = new ManagedMatrix(4, m_perspectiveWarpMatrix);
+                m_planarRotationMatrix = new ManagedMatrix(4, m_planarTranslationMatrix);
 	        }
 	        catch
 	        {
@@ -401,15 +399,13 @@ namespace OpenGLCanvas2DLib
 
         protected void UpdateRotationMatrix()
         {
-            bool rotLeft;
-            rotLeft = m_renderingSettings.RotateLeft;
             // Setting both rotate flags cancels out to identity, the same as setting neither.
-            if (rotLeft && !m_renderingSettings.RotateRight)
+            if (m_renderingSettings.RotateLeft && !m_renderingSettings.RotateRight)
             {
                 m_planarRotationMatrix.LoadRotation(- 90.0f);
                 return;
             }
-            if (!rotLeft && m_renderingSettings.RotateRight)
+            if (!m_renderingSettings.RotateLeft && m_renderingSettings.RotateRight)
             {
                 m_planarRotationMatrix.LoadRotation(90.0f);
                 return;

@@ -240,8 +240,7 @@ namespace OpenGLCanvas2DLib
         {
             if (m_visible)
             {
-                float alpha = m_transparency;
-                m_userInteraction.RenderingService.Transparency = alpha;
+                m_userInteraction.RenderingService.Transparency = m_transparency;
                 DoRender();
                 m_userInteraction.RenderingService.Reset();
             }

@@ -93,21 +93,12 @@ namespace OpenGLCanvas2DLib
         /// </summary>
         protected override CanvasMouseEventArgs TransformIncomingMouseCoords(CanvasMouseEventArgs e)
         {
-            CanvasMouseEventArgs tme;
             // Map (window) image coordinates to this overlay coordinates
-            float x, y;
-            x = e.ImgX;
-            y = e.ImgY;
             // Translate to this overlay's coordinates
-            x -= m_topLeft.X;
-            y -= m_topLeft.Y;
+            PointF o = new PointF(e.ImgX - m_topLeft.X, e.ImgY - m_topLeft.Y);
             // Inverse perspective transform
-            PointF o = new PointF(x, y);
             PointF p = m_perspectiveMatrix.InverseTransform(o);
-            x = p.X;
-            y = p.Y;
-            tme = new CanvasMouseEventArgs(e.Button, x, y);
-            return tme;
+            return new CanvasMouseEventArgs(e.Button, p.X, p.Y);
         }
 
         /// <summary>
@@ -116,21 +107,11 @@ namespace OpenGLCanvas2DLib
         /// </summary>
         protected override CanvasMouseEventArgs TransformOutgoingMouseCoords(CanvasMouseEventArgs e)
         {
-            CanvasMouseEventArgs tme;
             // Map from this overlay coordinates to (window) image coordinates
-            float x, y;
-            x = e.X;
-            y = e.Y;
             // Perspective transform
-            PointF o = new PointF(x, y);
-            PointF p = m_perspectiveMatrix.Transform(o);
-            x = p.X;
-            y = p.Y;
+            PointF p = m_perspectiveMatrix.Transform(e.Location);
             // Translate back to image coordinates
-            x += m_topLeft.X;
-            y += m_topLeft.Y;
-            tme = new CanvasMouseEventArgs(e.Button, x, y);
-            return tme;
+            return new CanvasMouseEventArgs(e.Button, p.X + m_topLeft.X, p.Y + m_topLeft.Y);
         }
 
         /// <summary>

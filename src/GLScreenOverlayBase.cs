@@ -24,11 +24,9 @@ namespace OpenGLCanvas2DLib
         /// </summary>
         protected PointF ClampPointCoordsToWindow(PointF pt, float offset)
         {
-            PointF clampedPt;
             Size canvasSize = UserInteractive.CanvasSize;
-            clampedPt = new PointF(Math.Min(Math.Max(pt.X, offset), canvasSize.Width - offset),
+            return new PointF(Math.Min(Math.Max(pt.X, offset), canvasSize.Width - offset),
                 Math.Min(Math.Max(pt.Y, offset), canvasSize.Height - offset));
-            return clampedPt;
         }
 
         protected override void SetCursor(Cursor cursor)
