@@ -18,7 +18,7 @@ namespace OpenGLCanvas2DLib
     {
         // Private variables and objects
         public static readonly Color DefaultBackgroundColor = Color.LightGray;
-        private RectangleF m_br;
+        private RectangleF m_boundingRectangle;
         private bool m_hideComponentOverlays;
         List<GLSceneOverlayBase> m_sceneOverlays;
         List<GLScreenOverlayBase> m_screenOverlays;
@@ -67,7 +67,7 @@ namespace OpenGLCanvas2DLib
         {
             get
             {
-                return m_br;
+                return m_boundingRectangle;
             }
         }
 
@@ -283,15 +283,15 @@ namespace OpenGLCanvas2DLib
                     botRight.Y = overlay.TopLeft.Y + overlay.OverlaySize.Height;
                 }
             }
-            m_br = new RectangleF(topLeft.X, topLeft.Y, Math.Abs(botRight.X - topLeft.X),
+            m_boundingRectangle = new RectangleF(topLeft.X, topLeft.Y, Math.Abs(botRight.X - topLeft.X),
                 Math.Abs(botRight.Y - topLeft.Y));
             // Update translation matrix here
             double h, w;
             // The translation moves the bounds centre to the origin so rotation happens about it.
             // Example: bounds (0, 0, 110, 70) give a translation of (-55, -35).
-            h = - m_br.Height * 0.5;
-            w = - m_br.Width * 0.5;
-            m_planarTranslationMatrix.LoadTranslation((float)(w - m_br.X), (float)(h - m_br.Y));
+            h = - m_boundingRectangle.Height * 0.5;
+            w = - m_boundingRectangle.Width * 0.5;
+            m_planarTranslationMatrix.LoadTranslation((float)(w - m_boundingRectangle.X), (float)(h - m_boundingRectangle.Y));
         }
 
         internal PointF WarpCoords(PointF coords)
